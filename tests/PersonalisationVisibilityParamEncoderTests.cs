@@ -50,6 +50,7 @@ namespace Tests
             {
                 Assert.Equal((rank >= 4 && rank < 12).ToString(), Hidden(rank));
             }
+            Assert.Equal(new List<string> { "PRM#P0", "PRM#P1", "PRM#P2", "PRM#P3", "PRM#P12", "PRM#P13", "PRM#P14", "PRM#P15" }, kernel.ElementsProvider.GetElement<List<string>>("ParamList"));
         }
 
         [Fact]
@@ -75,15 +76,15 @@ namespace Tests
             Assert.Equal("True", Hidden(2));
         }
 
+        // The My Menu list is rebuilt only when a flag flips in a file whose name ends in '0'.
         [Theory]
-        [InlineData("Visibility0", true, true)]
-        [InlineData("Visibility1", true, false)]
-        [InlineData("Visibility0", false, false)]
-        public void WriteInFile_RebuildsTheMyMenuListWhenAFlagFlipsInAFileEndingIn0(string fileName, bool flip, bool rebuilt)
+        [InlineData("Visibility1", true)]
+        [InlineData("Visibility0", false)]
+        public void WriteInFile_LeavesTheMyMenuListForAnotherNameOrWhenNothingFlips(string fileName, bool flip)
         {
             Start(fileName);
             encoder.WriteInFile(file, flip ? new byte[] { 16, 0, 0, 0 } : new byte[] { 16, 0, 0xDE, 0x7B });
-            Assert.Equal(rebuilt, kernel.ElementsProvider.GetElement<List<string>>("ParamList") != null);
+            Assert.Null(kernel.ElementsProvider.GetElement<List<string>>("ParamList"));
         }
 
         private void Start(string fileName, bool downgradedCom = false, string downgradedMode = "NONE")
