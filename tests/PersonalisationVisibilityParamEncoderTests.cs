@@ -76,9 +76,11 @@ namespace Tests
             Assert.Equal("True", Hidden(2));
         }
 
-        // The My Menu list is rebuilt only when a flag flips in a file whose name ends in '0'.
+        // The My Menu list is rebuilt only when a flag flips in a file whose name ends in '0'; an
+        // empty name is another name.
         [Theory]
         [InlineData("Visibility1", true)]
+        [InlineData("", true)]
         [InlineData("Visibility0", false)]
         public void WriteInFile_LeavesTheMyMenuListForAnotherNameOrWhenNothingFlips(string fileName, bool flip)
         {
