@@ -61,6 +61,12 @@ namespace PersonalisationVisibilityNode
                 IAttribute attributePath = attributeFromFile.GetAttribute();
                 IAttribute attributeHidden = ParameterTool.GetAttribute(PersonalisationCte.GetConfigurationHMIFromFile(fileToEncode.GetName()), attributePath.AsString(), PersonalisationCte.GetAttributeHidden(), kernel);
                 IAttribute attributeBitField = ParameterTool.GetAttribute(PersonalisationCte.GetConfigurationHMIFromFile(fileToEncode.GetName()), attributePath.AsString(), PersonalisationCte.GetAttributeValRank(), kernel);
+                // Parameters without a hidden or rank attribute are skipped, their bit left set, as
+                // WriteInFile leaves them unchanged.
+                if ((attributeHidden == null) || (attributeBitField == null))
+                {
+                    continue;
+                }
                 // The rank attribute must hold a decimal number that fits a ushort, or Parse
                 // throws.
                 ushort uBitField = ushort.Parse(attributeBitField.AsString());
@@ -112,11 +118,11 @@ namespace PersonalisationVisibilityNode
                                 canWriteData = true;
                             }
                             break;
-                        // DRIVE_LESS accepts blocks no larger than expected, and WriteInFile then
-                        // reads only the part the data covers. Any other mode rejects a size
-                        // mismatch.
+                        // DRIVE_LESS accepts non-empty blocks no larger than expected, and
+                        // WriteInFile then reads only the part the data covers. Any other mode
+                        // rejects a size mismatch.
                         case "DRIVE_LESS":
-                            if (dataByteCount <= block4BytesCount)
+                            if ((dataByteCount != 0) && (dataByteCount <= block4BytesCount))
                             {
                                 canWriteData = true;
                             }

@@ -33,6 +33,7 @@ namespace Tests
         [InlineData(true, "DRIVE_SUP", 2, false)]
         [InlineData(true, "DRIVE_LESS", 2, true)]
         [InlineData(true, "DRIVE_LESS", 6, false)]
+        [InlineData(true, "DRIVE_LESS", 0, false)]
         [InlineData(true, "OTHER", 6, false)]
         [InlineData(true, "OTHER", 2, false)]
         public void CanWriteData_TakesAnotherSizeOnlyInDowngradedCommunicationByMode(bool downgradedCom, string downgradedMode, int size, bool accepted)
@@ -67,10 +68,11 @@ namespace Tests
         [Theory]
         [InlineData("Hidden", null)]
         [InlineData("ValRank", "False")]
-        public void WriteInFile_LeavesAParameterWithoutHiddenOrValRankAndWritesTheOthers(string missingAttribute, string hidden)
+        public void EncodeAndWriteInFile_LeaveAParameterWithoutHiddenOrValRankAndTakeTheOthers(string missingAttribute, string hidden)
         {
             Start("Visibility0");
             kernel.ElementsProvider.GetElement<ParametersManagerBrick>("HMI#Visibility0").Register("PRM#P1|ATB#" + missingAttribute, null);
+            Assert.Equal(new byte[] { 16, 0, 0xDE, 0x7B }, encoder.EncodeContent(file));
             encoder.WriteInFile(file, new byte[] { 16, 0, 0, 0 });
             Assert.Equal(hidden, Hidden(1));
             Assert.Equal("True", Hidden(2));
