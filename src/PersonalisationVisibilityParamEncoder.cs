@@ -61,8 +61,7 @@ namespace PersonalisationVisibilityNode
                 IAttribute attributePath = attributeFromFile.GetAttribute();
                 IAttribute attributeHidden = ParameterTool.GetAttribute(PersonalisationCte.GetConfigurationHMIFromFile(fileToEncode.GetName()), attributePath.AsString(), PersonalisationCte.GetAttributeHidden(), kernel);
                 IAttribute attributeBitField = ParameterTool.GetAttribute(PersonalisationCte.GetConfigurationHMIFromFile(fileToEncode.GetName()), attributePath.AsString(), PersonalisationCte.GetAttributeValRank(), kernel);
-                // Parameters without a hidden or rank attribute are skipped, their bit left set, as
-                // WriteInFile leaves them unchanged.
+                // Parameters without a hidden or rank attribute keep their bit set.
                 if ((attributeHidden == null) || (attributeBitField == null))
                 {
                     continue;
